@@ -311,6 +311,7 @@ namespace IonApi
                     }
                 }
             }
+            this.OnCollectionChanged(NotifyCollectionChangedAction.Reset);
         }
         /// <summary>
         /// Sets the CALLABEX device parameters

@@ -471,6 +471,29 @@ namespace IonApi
             }
             return null;
         }
+
+        /// <summary>
+        /// Gets the attributes loaded by ParamList or registered by RegisterAttribute, by full name.
+        /// </summary>
+        /// <value><see cref="System.Collections.Generic.Dictionary{string, IonApiAttribute}"/> of the attributes</value>
+        /// <remarks>
+        /// <para>
+        /// Gets the attributes of the client, keyed by their full names.
+        /// </para>
+        /// </remarks>
+        /// <example>
+        /// The following example prints every loaded attribute:
+        /// <code>
+        /// foreach (IonApiAttribute attr in client.IonAttributes.Values)
+        /// {
+        ///     Console.WriteLine(attr.ComponentName + "/" + attr.Name + ": " + attr.Value);
+        /// }
+        /// </code>
+        /// </example>
+        public Dictionary<string, IonApiAttribute> IonAttributes
+        {
+            get { return this.m_IonAttributes; }
+        }
         #endregion Properties
 
 
@@ -523,6 +546,7 @@ namespace IonApi
             // An existing entry with the same name is replaced, which drops its possible values,
             // its measuring unit and its FromServer flag.
             this.m_IonAttributes[attribute.Name] = attribute;
+            this.OnCollectionChanged(NotifyCollectionChangedAction.Reset);
         }
 
         /// <summary>

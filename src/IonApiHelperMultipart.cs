@@ -81,6 +81,166 @@ namespace IonApi
 				(int)bufSize , new AsyncCallback(ReadPartsAsyncCallback), m_Context);
 		}
 
+		/// <summary>
+		/// Completes one read of the stream. Every complete part in the buffer is cut out and
+		/// reported as Multipart with its body bytes; the unread rest is moved to the front of the
+		/// buffer and the next read fills the space after it.
+		/// </summary>
+		private void ReadPartsAsyncCallback(IAsyncResult asyncResult)
+		{
+			ReadPartsContext context = asyncResult.AsyncState as ReadPartsContext;
+			byte[] lineEnd = new byte[] { 13, 10 };
+			byte[] headerEnd = new byte[] { 13, 10, 13, 10 };
+			// Stays Invalid while the stream goes on; Completed at its end, Error on a failed read.
+			IonApiCallStatus endStatus = IonApiCallStatus.Invalid;
+			int bytesRead = 0;
+
+			try
+			{
+				bytesRead = context.DataStream.EndRead(asyncResult);
+			}
+			catch (Exception)
+			{
+				endStatus = IonApiCallStatus.Error;
+			}
+
+			// After CancelReadParts nothing more is reported, whatever the read returned.
+			if (m_ShouldStop)
+			{
+				return;
+			}
+
+			if (endStatus == IonApiCallStatus.Invalid && bytesRead == 0)
+			{
+				endStatus = IonApiCallStatus.Completed;
+			}
+
+			if (endStatus == IonApiCallStatus.Invalid)
+			{
+				// Data arrived, so the keep-alive window starts again.
+				if (m_KeepAliveTimer != null)
+				{
+					m_KeepAliveTimer.Stop();
+					m_KeepAliveTimer.Start();
+				}
+
+				context.DataSize += (uint)bytesRead;
+
+				while (true)
+				{
+					if (!context.FoundStart)
+					{
+						// A part starts with the boundary line, then its header lines and a blank
+						// line.
+						int boundaryIndex = ByteArrayUtils.Find(context.Buffer, context.Boundary, 0, (int)context.DataSize);
+						if (boundaryIndex == -1)
+						{
+							break;
+						}
+						int headerIndex = ByteArrayUtils.Find(context.Buffer, headerEnd, boundaryIndex, (int)context.DataSize - boundaryIndex);
+						if (headerIndex == -1)
+						{
+							break;
+						}
+
+						string headers = Encoding.UTF8.GetString(context.Buffer, boundaryIndex, headerIndex - boundaryIndex);
+						foreach (string line in headers.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries))
+						{
+							if (line.StartsWith("Content-Length:", StringComparison.OrdinalIgnoreCase))
+							{
+								context.ContentLen = int.Parse(line.Substring(15).Trim());
+							}
+						}
+						context.StartIndex = (uint)(headerIndex + headerEnd.Length);
+						context.FoundStart = true;
+					}
+
+					uint bodyLength = 0;
+					if (context.UseContentLen)
+					{
+						// The body is exactly Content-Length bytes.
+						if (context.DataSize - context.StartIndex < context.ContentLen)
+						{
+							break;
+						}
+						context.EndIndex = context.StartIndex + (uint)context.ContentLen;
+						bodyLength = (uint)context.ContentLen;
+					}
+					else
+					{
+						// The body ends at the line break before the "--" of the next boundary line.
+						int nextIndex = ByteArrayUtils.Find(context.Buffer, context.Boundary, (int)context.StartIndex, (int)(context.DataSize - context.StartIndex));
+						if (nextIndex == -1 || nextIndex < context.StartIndex + 2)
+						{
+							break;
+						}
+						context.EndIndex = (uint)nextIndex - 2;
+						bodyLength = context.EndIndex - context.StartIndex;
+						if (bodyLength >= 2 && ByteArrayUtils.Compare(context.Buffer, lineEnd, (int)context.EndIndex - 2))
+						{
+							bodyLength -= 2;
+						}
+					}
+					context.FoundEnd = true;
+
+					byte[] part = new byte[bodyLength];
+					Array.Copy(context.Buffer, context.StartIndex, part, 0, bodyLength);
+
+					// The rest after the part moves to the front of the buffer.
+					uint rest = context.DataSize - context.EndIndex;
+					Array.Copy(context.Buffer, context.EndIndex, context.Buffer, 0, rest);
+					context.ResetBuffer();
+					context.DataSize = rest;
+
+					if (ReadPartResult != null)
+					{
+						ReadPartResult(IonApiCallStatus.Multipart, part);
+					}
+					// A handler may have cancelled the stream.
+					if (m_ShouldStop)
+					{
+						return;
+					}
+				}
+
+				// A part that does not fit into the buffer is reported and dropped.
+				if (context.DataSize == context.Buffer.Length)
+				{
+					context.ResetBuffer();
+					if (ReadPartResult != null)
+					{
+						ReadPartResult(IonApiCallStatus.Error, null);
+					}
+				}
+
+				try
+				{
+					context.DataStream.BeginRead(context.Buffer, (int)context.DataSize,
+						context.Buffer.Length - (int)context.DataSize, new AsyncCallback(ReadPartsAsyncCallback), context);
+				}
+				catch (Exception)
+				{
+					if (!m_ShouldStop)
+					{
+						endStatus = IonApiCallStatus.Error;
+					}
+				}
+			}
+
+			// The stream ended or failed: the timer stops and the end is reported once.
+			if (endStatus != IonApiCallStatus.Invalid)
+			{
+				if (m_KeepAliveTimer != null)
+				{
+					m_KeepAliveTimer.Stop();
+				}
+				if (ReadPartResult != null)
+				{
+					ReadPartResult(endStatus, null);
+				}
+			}
+		}
+
 		private void OnKeepAliveTimeout(object sender, ElapsedEventArgs e)
 		{
 			// Stopped first so the timeout is reported once rather than on every interval.
