@@ -111,7 +111,8 @@ namespace IonDevice
 					// The listener was stopped.
 					return;
 				}
-				_ = Task.Run(() => this.HandleRequest(context));
+				// An event stream keeps its thread for as long as it is open.
+				_ = Task.Factory.StartNew(() => this.HandleRequest(context), TaskCreationOptions.LongRunning);
 			}
 		}
 

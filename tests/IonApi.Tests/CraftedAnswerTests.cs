@@ -51,7 +51,8 @@ namespace IonApi.Tests
 				while (true)
 				{
 					HttpListenerContext context = await m_Listener.GetContextAsync();
-					_ = Task.Run(() => answer(context.Response));
+					// A thread of its own, so that a busy thread pool cannot hold up the writes.
+					_ = Task.Factory.StartNew(() => answer(context.Response), TaskCreationOptions.LongRunning);
 				}
 			});
 			m_Client.DevicePort = (ushort)port;
