@@ -278,8 +278,12 @@ namespace IonApi
                         // A fresh entry replaces any existing entry with the same name. Unsent
                         // edits (Changed true) and registered attributes of that name are
                         // overwritten, and the new entry starts with Changed false. Entries absent
-                        // from the response are kept as they were.
-                        this.m_IonAttributes[attr.Name] = attr;
+                        // from the response are kept as they were. ParamListAsync parses on its
+                        // worker thread, so the entry is written under the indexer's lock.
+                        lock (m_LockObject)
+                        {
+                            this.m_IonAttributes[attr.Name] = attr;
+                        }
                     }
                 }
             }
@@ -307,7 +311,10 @@ namespace IonApi
                 {
                     if (attr != null && attr.Name != null)
                     {
-                        this.m_IonAttributes[attr.Name] = attr;
+                        lock (m_LockObject)
+                        {
+                            this.m_IonAttributes[attr.Name] = attr;
+                        }
                     }
                 }
             }
@@ -1388,9 +1395,9 @@ namespace IonApi
         public void CheckInFileAsync(string filePath, bool isPublic)
         {
             // Local members
-            Uri uri = this.BuildIonApiRequestUri("dnetwork.ion", IonApiRequestType.Action, "checkin", string.Format("ispublic={0}", isPublic));
-            // isPublic is formatted by bool.ToString, so the query carries "ispublic=True" or
-            // "ispublic=False". BuildIonApiRequestUri adds the leading "&". The upload uses a
+            Uri uri = this.BuildIonApiRequestUri("dnetwork.ion", IonApiRequestType.Action, "checkin", string.Format("ispublic={0}", isPublic.ToString().ToLower()));
+            // isPublic is lowered as in ResetParams, so the query carries "ispublic=true" or
+            // "ispublic=false". BuildIonApiRequestUri adds the leading "&". The upload uses a
             // fixed 60000 ms timeout, regardless of this.Timeout.
             this.SendIonApiCommandUploadFile(uri, true, 60000, new List<string> { filePath }, null, new IonApiResultDelegate(this.CheckInContentResult));
         }
@@ -1401,7 +1408,7 @@ namespace IonApi
         public void CheckInContentAsync(string name, byte[] content, bool isPublic)
         {
             // Local members
-            Uri uri = this.BuildIonApiRequestUri("dnetwork.ion", IonApiRequestType.Action, "checkin", string.Format("name={0}&ispublic={1}", name, isPublic));
+            Uri uri = this.BuildIonApiRequestUri("dnetwork.ion", IonApiRequestType.Action, "checkin", string.Format("name={0}&ispublic={1}", name, isPublic.ToString().ToLower()));
             // "text/plain" does not contain "text/xml", so the content is written as raw bytes.
             // The timeout is fixed at 5000 ms.
             SendIonApiCommandAsync(IonApiHttpMethod.Post, uri, "text/plain", content, true, 5000, new IonApiResultDelegate(CheckInContentResult));
@@ -1410,7 +1417,7 @@ namespace IonApi
         public void CheckInContentAsync(string name, string content, string contentType, bool isPublic)
         {
             // Local members
-            Uri uri = this.BuildIonApiRequestUri("dnetwork.ion", IonApiRequestType.Action, "checkin", string.Format("name={0}&ispublic={1}", name, isPublic));
+            Uri uri = this.BuildIonApiRequestUri("dnetwork.ion", IonApiRequestType.Action, "checkin", string.Format("name={0}&ispublic={1}", name, isPublic.ToString().ToLower()));
             // The string content is written only when contentType contains "text/xml"; the send
             // path treats any other type as a byte[] payload. The timeout is fixed at 5000 ms.
             SendIonApiCommandAsync(IonApiHttpMethod.Post, uri, contentType, content, true, 5000, new IonApiResultDelegate(CheckInContentResult));

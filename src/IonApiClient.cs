@@ -349,8 +349,9 @@ namespace IonApi
         {
             get { 
                 // The passphrase is not required for readiness. Only the address, a non-zero port,
-                // and a non-blank username and password are checked.
-                if (this.DeviceAddress == IPAddress.Any || this.DeviceAddress == IPAddress.None || this.DevicePort == 0 || string.IsNullOrWhiteSpace(this.Username) || string.IsNullOrWhiteSpace(this.Password))
+                // and a non-blank username and password are checked. The address is compared by
+                // value, so a parsed 0.0.0.0 is rejected like IPAddress.Any.
+                if (this.DeviceAddress == null || IPAddress.Any.Equals(this.DeviceAddress) || IPAddress.None.Equals(this.DeviceAddress) || this.DevicePort == 0 || string.IsNullOrWhiteSpace(this.Username) || string.IsNullOrWhiteSpace(this.Password))
                 {
                     return false;
                 }
@@ -454,7 +455,8 @@ namespace IonApi
         /// </example>
         public List<string> AttributePossibleValues(string name)
         {
-            // An unknown name returns null instead of a list.
+            // An unknown name returns null instead of a list; an attribute without possible values,
+            // such as a registered one, gives an empty list.
             if (this.m_IonAttributes.ContainsKey(name))
             {
                 string s = ",";
@@ -467,7 +469,7 @@ namespace IonApi
                 // separates values. A comma is used when the attribute gives no separator.
                 // Example: PossibleVals "50,60" with no separator gives ["50", "60"]; with
                 // separator ";|", "a;b|c" gives ["a", "b", "c"].
-                return new List<string>(this.m_IonAttributes[name].PossibleVals.Split(s.ToCharArray()));
+                return new List<string>(this.m_IonAttributes[name].PossibleVals?.Split(s.ToCharArray()) ?? new string[0]);
             }
             return null;
         }
@@ -545,7 +547,10 @@ namespace IonApi
 
             // An existing entry with the same name is replaced, which drops its possible values,
             // its measuring unit and its FromServer flag.
-            this.m_IonAttributes[attribute.Name] = attribute;
+            lock (m_LockObject)
+            {
+                this.m_IonAttributes[attribute.Name] = attribute;
+            }
             this.OnCollectionChanged(NotifyCollectionChangedAction.Reset);
         }
 
@@ -596,7 +601,9 @@ namespace IonApi
             // URI, so HTTPS on port 443 still needs DevicePort set to 443.
             string ionProtocol = Protocol == IonApiProtocol.HTTPS ? "https" : "http";
             string action = requestType == IonApiRequestType.Action ? "action" : "sel";
-            return new Uri(string.Format("{0}://{1}:{2}/services/{3}?{4}={5}{6}&unused={7}", ionProtocol, this.DeviceAddress.ToString(), this.DevicePort, ionServiceModule, action, command, args, DateTime.Now.Ticks.ToString()));
+            // An IPv6 address is written in brackets, as a URI requires.
+            string host = this.DeviceAddress.AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6 ? "[" + this.DeviceAddress + "]" : this.DeviceAddress.ToString();
+            return new Uri(string.Format("{0}://{1}:{2}/services/{3}?{4}={5}{6}&unused={7}", ionProtocol, host, this.DevicePort, ionServiceModule, action, command, args, DateTime.Now.Ticks.ToString()));
         }
 
         /// <summary>
@@ -741,6 +748,9 @@ namespace IonApi
                 else
                 {
                     callStatus = IonApiCallStatus.Error;
+                    // Any other success status, such as 204, has no result to read.
+                    webResponse.Close();
+                    return callStatus;
                 }
 
                 using (Stream responseStream = webResponse.GetResponseStream())
@@ -760,8 +770,9 @@ namespace IonApi
                         using (var binaryReader = new BinaryReader(responseStream))
                         {
                             // The body length is taken from the Content-Length header, and exactly
-                            // that many bytes are read.
-                            var data = binaryReader.ReadBytes((int)webResponse.ContentLength);
+                            // that many bytes are read; without the header (chunked) the body is
+                            // read to its end.
+                            var data = webResponse.ContentLength >= 0 ? binaryReader.ReadBytes((int)webResponse.ContentLength) : this.ReadToEnd(responseStream);
                             resultArgs.DataPayload = data;
                         }
                     }
@@ -779,6 +790,8 @@ namespace IonApi
             catch (WebException e)
             {
                 webResponse = e.Response as HttpWebResponse;
+                // The error answer is closed so that its connection is released.
+                webResponse?.Close();
                 // RequestCanceled comes from HttpWebRequest.Abort. A timeout has status Timeout
                 // and is reported as Error, not Cancelled.
                 if (e.Status == WebExceptionStatus.RequestCanceled)
@@ -982,7 +995,7 @@ namespace IonApi
                         {
                             using (var binaryReader = new BinaryReader(responseStream))
                             {
-                                var data = binaryReader.ReadBytes((int)context.Response.ContentLength);
+                                var data = context.Response.ContentLength >= 0 ? binaryReader.ReadBytes((int)context.Response.ContentLength) : this.ReadToEnd(responseStream);
                                 resultArgs.DataPayload = data;
                             }
                         }
@@ -1017,6 +1030,8 @@ namespace IonApi
                 // Error. resultArgs may then be partly filled.
                 callStatus = IonApiCallStatus.Error;
             }
+            // The response is closed on every path, so that its connection is released.
+            context.Response?.Close();
 
             try
             {
@@ -1212,11 +1227,13 @@ namespace IonApi
                 else
                 {
                     callStatus = IonApiCallStatus.Error;
+                    context.Response.Close();
                 }
             }
             catch (WebException e)
             {
                 context.Response = e.Response as HttpWebResponse;
+                context.Response?.Close();
                 if (e.Status == WebExceptionStatus.RequestCanceled)
                 {
                     callStatus = IonApiCallStatus.Cancelled;
@@ -1477,6 +1494,7 @@ namespace IonApi
             {
                 callStatus = IonApiCallStatus.Error;
             }
+            context.Response?.Close();
 
             try
             {
@@ -1547,6 +1565,24 @@ namespace IonApi
             return result;
         }
          
+
+        /// <summary>
+        /// Reads a response body to its end, for an answer without Content-Length.
+        /// </summary>
+        /// <param name="stream">The response stream.</param>
+        /// <returns>
+        /// <para>
+        /// The bytes of the body.
+        /// </para>
+        /// </returns>
+        private byte[] ReadToEnd(Stream stream)
+        {
+            using (MemoryStream body = new MemoryStream())
+            {
+                stream.CopyTo(body);
+                return body.ToArray();
+            }
+        }
 
         #endregion Helpers
 

@@ -326,7 +326,7 @@ namespace IonDevice
 			bool ok = !string.IsNullOrEmpty(name);
 			if (ok)
 			{
-				this.CheckedIn[name] = Tuple.Create(content, request.QueryString["ispublic"] == "True");
+				this.CheckedIn[name] = Tuple.Create(content, request.QueryString["ispublic"] == "true");
 			}
 			this.SendXml(response, ok, null);
 		}

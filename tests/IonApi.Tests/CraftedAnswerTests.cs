@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -189,6 +190,88 @@ namespace IonApi.Tests
 			m_Client.SaveParamsAsyncComplete += status => done.TrySetResult(status);
 			m_Client.SaveParamsAsync();
 			Assert.Equal(IonApiCallStatus.Error, Wait(done));
+		}
+
+		[Fact]
+		public void NoContentIsAnErrorOnTheSyncPath()
+		{
+			this.Serve(response =>
+			{
+				response.StatusCode = 204;
+				response.Close();
+			});
+
+			Assert.Equal(IonApiCallStatus.Error, m_Client.SaveParams());
+		}
+
+		[Fact]
+		public void ErrorAnswerReleasesItsConnection()
+		{
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			m_Client.DevicePort = (ushort)((IPEndPoint)listener.LocalEndpoint).Port;
+			// Answers one request with a 500 and tells whether the client then closes the connection.
+			Func<bool> closedAfterError = () =>
+			{
+				using (TcpClient connection = listener.AcceptTcpClient())
+				{
+					NetworkStream stream = connection.GetStream();
+					byte[] buffer = new byte[8192];
+					string request = "";
+					stream.ReadTimeout = 5000;
+					try
+					{
+						int read;
+						while (!request.Contains("\r\n\r\n") && (read = stream.Read(buffer, 0, buffer.Length)) > 0)
+						{
+							request += Encoding.ASCII.GetString(buffer, 0, read);
+						}
+						byte[] answer = Encoding.ASCII.GetBytes("HTTP/1.1 500 Internal Server Error\r\nContent-Length: 4\r\n\r\nfail");
+						stream.Write(answer, 0, answer.Length);
+						return stream.Read(buffer, 0, buffer.Length) == 0;
+					}
+					catch (IOException)
+					{
+						return false;
+					}
+				}
+			};
+			try
+			{
+				Task<bool> closed = Task.Run(closedAfterError);
+				Assert.Equal(IonApiCallStatus.Error, m_Client.SaveParams());
+				Assert.True(closed.Wait(10000) && closed.Result, "kept open by the sync path");
+
+				closed = Task.Run(closedAfterError);
+				m_Client.SaveParamsAsync();
+				Assert.True(closed.Wait(10000) && closed.Result, "kept open by the async path");
+			}
+			finally
+			{
+				listener.Stop();
+			}
+		}
+
+		[Fact]
+		public void ChunkedSnapshotIsReadToItsEnd()
+		{
+			byte[] image = { 0xFF, 0xD8, 7, 8, 9, 0xFF, 0xD9 };
+			this.Serve(response =>
+			{
+				response.ContentType = "image/jpeg";
+				response.SendChunked = true;
+				response.OutputStream.Write(image, 0, image.Length);
+				response.Close();
+			});
+			byte[] buffer;
+
+			Assert.Equal(IonApiCallStatus.Completed, m_Client.GetSelectedTileSnapshot(out buffer));
+			Assert.Equal(image, buffer);
+
+			TaskCompletionSource<byte[]> done = new TaskCompletionSource<byte[]>();
+			m_Client.GetSelectedTileSnapshotAsyncComplete += (status, received) => done.TrySetResult(received);
+			m_Client.GetSelectedTileSnapshotAsync();
+			Assert.Equal(image, Wait(done));
 		}
 
 		#endregion

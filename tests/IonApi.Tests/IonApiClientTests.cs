@@ -100,6 +100,7 @@ namespace IonApi.Tests
 			m_Client["audioMixer.InputSettings.Gain"] = "-6";
 			m_Client.RegisterAttribute("ntpClient.Enabled", "ntpClient", "false");
 			Assert.Equal(1, resets);
+			Assert.Empty(m_Client.AttributePossibleValues("ntpClient.Enabled"));
 			m_Client["ntpClient.Enabled"] = "false";
 
 			Assert.Equal(IonApiCallStatus.Completed, m_Client.SetParams(""));
