@@ -211,7 +211,7 @@ namespace IonApi.Tests
 			listener.Start();
 			m_Client.DevicePort = (ushort)((IPEndPoint)listener.LocalEndpoint).Port;
 			// Answers one request with a 500 and tells whether the client then closes the connection.
-			Func<bool> closedAfterError = () =>
+			Action<TaskCompletionSource<bool>> answerWithError = closed =>
 			{
 				using (TcpClient connection = listener.AcceptTcpClient())
 				{
@@ -228,23 +228,25 @@ namespace IonApi.Tests
 						}
 						byte[] answer = Encoding.ASCII.GetBytes("HTTP/1.1 500 Internal Server Error\r\nContent-Length: 4\r\n\r\nfail");
 						stream.Write(answer, 0, answer.Length);
-						return stream.Read(buffer, 0, buffer.Length) == 0;
+						closed.TrySetResult(stream.Read(buffer, 0, buffer.Length) == 0);
 					}
 					catch (IOException)
 					{
-						return false;
+						closed.TrySetResult(false);
 					}
 				}
 			};
 			try
 			{
-				Task<bool> closed = Task.Run(closedAfterError);
+				TaskCompletionSource<bool> closed = new TaskCompletionSource<bool>();
+				Task.Run(() => answerWithError(closed));
 				Assert.Equal(IonApiCallStatus.Error, m_Client.SaveParams());
-				Assert.True(closed.Wait(10000) && closed.Result, "kept open by the sync path");
+				Assert.True(Wait(closed), "kept open by the sync path");
 
-				closed = Task.Run(closedAfterError);
+				closed = new TaskCompletionSource<bool>();
+				Task.Run(() => answerWithError(closed));
 				m_Client.SaveParamsAsync();
-				Assert.True(closed.Wait(10000) && closed.Result, "kept open by the async path");
+				Assert.True(Wait(closed), "kept open by the async path");
 			}
 			finally
 			{
